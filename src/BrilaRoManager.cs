@@ -46,6 +46,7 @@ namespace TaldeRio
             // Paths are built by plain concatenation, so the folder must end with a backslash.
             if (!sPluginPath.EndsWith("\\")) sPluginPath += "\\";
             m_lsPlguin.Clear();
+            m_lsPlguinFile.Clear();
 
             //  创建初始化通讯包
             IntPtr hInitPack = PluginPack.CreateCyretixPack("PLUGIN_INIT");
@@ -98,6 +99,7 @@ namespace TaldeRio
                     plugin.RegisterCallback(hWnd, new PluginCallback(PluginsCallbackFun));
 
                     m_lsPlguin.Add(plugin);
+                    m_lsPlguinFile.Add(lsPath[i]);
                     // 发送初始化通讯包
                     plugin.ProcessData(hInitPack, IntPtr.Zero);
                 }
@@ -141,7 +143,6 @@ namespace TaldeRio
 
         public List<string> GetPluginList()
         {
-            // Nothing shown fills this list, so it stays empty.
             return m_lsPlguinFile;
         }
     }

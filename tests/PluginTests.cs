@@ -1,0 +1,79 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using Xunit;
+
+namespace TaldeRio.Tests
+{
+    public class PluginTests
+    {
+        //  a new plug-in folder holding this assembly and a PluginsConfig.ini listing aEntry
+        public static string MakePluginFolder(params string[] aEntry)
+        {
+            string sPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(sPath);
+            File.Copy(typeof(Plugin).Assembly.Location, Path.Combine(sPath, "TaldeRio.Tests.dll"));
+            // Section and key are matched without regard to case, values are trimmed.
+            StringBuilder sbIni = new StringBuilder("[setup]\n COUNT = " + aEntry.Length + "\n");
+            for (int i = 0; i < aEntry.Length; ++i) sbIni.Append((i + 1) + "=" + aEntry[i] + " \r\n");
+            File.WriteAllText(Path.Combine(sPath, "PluginsConfig.ini"), sbIni.ToString());
+            return sPath;
+        }
+
+        [Fact]
+        public void Manager_LoadsListedCsPlugin_RelaysPacksAndFrees()
+        {
+            string sPath = MakePluginFolder("TaldeRio.Tests.dll,CS", "Missing.dll,CS", "TaldeRio.Tests.dll",
+                "TaldeRio.Tests.dll,VB", "TaldeRio.Tests.dll,Python", "PluginsConfig.ini,CS");
+            Plugin main = new Plugin();
+            BrilaRoManager manager = new BrilaRoManager();
+
+            Assert.True(manager.StartService(main, IntPtr.Zero, sPath));
+            Plugin cs = Plugin.s_Last;
+            Assert.NotSame(main, cs);
+            Assert.Equal(new[] { "TaldeRio.Tests.dll" }, manager.GetPluginList());
+            Assert.Equal(new[] { "PLUGIN_INIT" }, main.m_lsPack);
+            Assert.Equal(new[] { "PLUGIN_INIT" }, cs.m_lsPack);
+
+            StringWriter log = new StringWriter();
+            TextWriterTraceListener listener = new TextWriterTraceListener(log);
+            Trace.Listeners.Add(listener);
+            cs.Send("HELLO");
+            Trace.Listeners.Remove(listener);
+            Assert.Equal("HELLO", main.m_lsPack[1]);
+            Assert.DoesNotContain("HELLO", cs.m_lsPack);
+            Assert.Contains("数据包:HELLO", log.ToString());
+
+            manager.StopService();
+            Assert.Equal(new[] { "PLUGIN_INIT", "HELLO", "PLUGIN_FREE" }, main.m_lsPack);
+            Assert.Equal(new[] { "PLUGIN_INIT", "PLUGIN_FREE" }, cs.m_lsPack);
+        }
+
+        [Fact]
+        public void Loader_CsPluginAnswersUntilFreed()
+        {
+            PluginLoader loader = new PluginLoader();
+            Assert.True(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CS"));
+            StringBuilder sbInfo = new StringBuilder();
+            Assert.True(loader.GetPluginInfo("Name", sbInfo));
+            Assert.Equal("test Name", sbInfo.ToString());
+
+            loader.FreePlugin();
+            Assert.False(loader.GetPluginInfo("Name", new StringBuilder()));
+        }
+
+        [Theory]
+        [InlineData("Missing.dll")]
+        [InlineData("xunit.core.dll")]     // an assembly with no "xunit.core.Plugin"
+        public void Loader_FailedLoadLeavesItEmpty(string sFile)
+        {
+            PluginLoader loader = new PluginLoader();
+            Assert.True(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CS"));
+
+            Assert.False(loader.LoadPlugin(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sFile), "CS"));
+            Assert.False(loader.GetPluginInfo("Name", new StringBuilder()));
+            Assert.False(loader.ProcessData(IntPtr.Zero, IntPtr.Zero));
+        }
+    }
+}
