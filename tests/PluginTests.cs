@@ -8,12 +8,15 @@ namespace TaldeRio.Tests
 {
     public class PluginTests
     {
-        //  a new plug-in folder holding this assembly and a PluginsConfig.ini listing aEntry
+        static string s_sNativeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NativeTestPlugin.so");
+
+        //  a new plug-in folder holding both test plug-ins and a PluginsConfig.ini listing aEntry
         public static string MakePluginFolder(params string[] aEntry)
         {
             string sPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(sPath);
             File.Copy(typeof(Plugin).Assembly.Location, Path.Combine(sPath, "TaldeRio.Tests.dll"));
+            File.Copy(s_sNativeFile, Path.Combine(sPath, "NativeTestPlugin.so"));
             // Section and key are matched without regard to case, values are trimmed.
             StringBuilder sbIni = new StringBuilder("[setup]\n COUNT = " + aEntry.Length + "\n");
             for (int i = 0; i < aEntry.Length; ++i) sbIni.Append((i + 1) + "=" + aEntry[i] + " \r\n");
@@ -48,6 +51,38 @@ namespace TaldeRio.Tests
             manager.StopService();
             Assert.Equal(new[] { "PLUGIN_INIT", "HELLO", "PLUGIN_FREE" }, main.m_lsPack);
             Assert.Equal(new[] { "PLUGIN_INIT", "PLUGIN_FREE" }, cs.m_lsPack);
+        }
+
+        [Fact]
+        public void Manager_RelaysNativePluginPackToOthers()
+        {
+            string sPath = MakePluginFolder("TaldeRio.Tests.dll,CS", "NativeTestPlugin.so,CPP");
+            Plugin main = new Plugin();
+            BrilaRoManager manager = new BrilaRoManager();
+
+            manager.StartService(main, IntPtr.Zero, sPath);
+            Assert.Equal(new[] { "TaldeRio.Tests.dll", "NativeTestPlugin.so" }, manager.GetPluginList());
+            // The native plug-in sends its PLUGIN_INIT back: the others get it twice, it gets it once.
+            Assert.Equal(new[] { "PLUGIN_INIT", "PLUGIN_INIT" }, main.m_lsPack);
+            Assert.Equal(new[] { "PLUGIN_INIT", "PLUGIN_INIT" }, Plugin.s_Last.m_lsPack);
+            PluginLoader native = new PluginLoader();
+            Assert.True(native.LoadPlugin(Path.Combine(sPath, "NativeTestPlugin.so"), "CPP"));
+            StringBuilder sbInfo = new StringBuilder(64);
+            native.GetPluginInfo("Count", sbInfo);
+            Assert.Equal("native Count 1", sbInfo.ToString());
+        }
+
+        [Fact]
+        public void Loader_NativePluginAnswersOrNotALibraryFails()
+        {
+            PluginLoader loader = new PluginLoader();
+            Assert.True(loader.LoadPlugin(s_sNativeFile, "CPP"));
+            StringBuilder sbInfo = new StringBuilder(64);
+            Assert.True(loader.GetPluginInfo("Name", sbInfo));
+            Assert.Equal("native Name 0", sbInfo.ToString());
+
+            Assert.False(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CPP"));
+            Assert.False(loader.GetPluginInfo("Name", new StringBuilder(64)));
         }
 
         [Fact]
