@@ -28,15 +28,21 @@ namespace TaldeRio.Tests
             }
         }
 
-        //  lines that CyretixModelExam logged for sMsgType while doAction ran
-        static int ExamLogCount(string sMsgType, Action doAction)
+        //  what Debug.WriteLine wrote while doAction ran
+        public static string CaptureDebug(Action doAction)
         {
             StringWriter log = new StringWriter();
             TextWriterTraceListener listener = new TextWriterTraceListener(log);
             Trace.Listeners.Add(listener);
             doAction();
             Trace.Listeners.Remove(listener);
-            return log.ToString().Split('\n').Count(s => s.Trim() == typeof(CyretixModelExam).FullName + " : " + sMsgType);
+            return log.ToString();
+        }
+
+        //  lines that CyretixModelExam logged for sMsgType while doAction ran
+        static int ExamLogCount(string sMsgType, Action doAction)
+        {
+            return CaptureDebug(doAction).Split('\n').Count(s => s.Trim() == typeof(CyretixModelExam).FullName + " : " + sMsgType);
         }
 
         [Fact]

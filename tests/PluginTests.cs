@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Xunit;
@@ -39,14 +38,10 @@ namespace TaldeRio.Tests
             Assert.Equal(new[] { "PLUGIN_INIT" }, main.m_lsPack);
             Assert.Equal(new[] { "PLUGIN_INIT" }, cs.m_lsPack);
 
-            StringWriter log = new StringWriter();
-            TextWriterTraceListener listener = new TextWriterTraceListener(log);
-            Trace.Listeners.Add(listener);
-            cs.Send("HELLO");
-            Trace.Listeners.Remove(listener);
+            string sLog = ModelTests.CaptureDebug(() => cs.Send("HELLO"));
             Assert.Equal("HELLO", main.m_lsPack[1]);
             Assert.DoesNotContain("HELLO", cs.m_lsPack);
-            Assert.Contains("数据包:HELLO", log.ToString());
+            Assert.Contains("数据包:HELLO", sLog);
 
             manager.StopService();
             Assert.Equal(new[] { "PLUGIN_INIT", "HELLO", "PLUGIN_FREE" }, main.m_lsPack);
