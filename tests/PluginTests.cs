@@ -7,6 +7,7 @@ namespace TaldeRio.Tests
 {
     public class PluginTests
     {
+        static string s_sCsFile = typeof(Plugin).Assembly.Location;
         static string s_sNativeFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "NativeTestPlugin.so");
 
         //  a new plug-in folder holding both test plug-ins and a PluginsConfig.ini listing aEntry
@@ -14,7 +15,7 @@ namespace TaldeRio.Tests
         {
             string sPath = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
             Directory.CreateDirectory(sPath);
-            File.Copy(typeof(Plugin).Assembly.Location, Path.Combine(sPath, "TaldeRio.Tests.dll"));
+            File.Copy(s_sCsFile, Path.Combine(sPath, "TaldeRio.Tests.dll"));
             File.Copy(s_sNativeFile, Path.Combine(sPath, "NativeTestPlugin.so"));
             // Section and key are matched without regard to case, values are trimmed.
             StringBuilder sbIni = new StringBuilder("[setup]\n COUNT = " + aEntry.Length + "\n");
@@ -76,7 +77,7 @@ namespace TaldeRio.Tests
             Assert.True(loader.GetPluginInfo("Name", sbInfo));
             Assert.Equal("native Name 0", sbInfo.ToString());
 
-            Assert.False(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CPP"));
+            Assert.False(loader.LoadPlugin(s_sCsFile, "CPP"));
             Assert.False(loader.GetPluginInfo("Name", new StringBuilder(64)));
         }
 
@@ -84,7 +85,7 @@ namespace TaldeRio.Tests
         public void Loader_CsPluginAnswersUntilFreed()
         {
             PluginLoader loader = new PluginLoader();
-            Assert.True(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CS"));
+            Assert.True(loader.LoadPlugin(s_sCsFile, "CS"));
             StringBuilder sbInfo = new StringBuilder();
             Assert.True(loader.GetPluginInfo("Name", sbInfo));
             Assert.Equal("test Name", sbInfo.ToString());
@@ -99,7 +100,7 @@ namespace TaldeRio.Tests
         public void Loader_FailedLoadLeavesItEmpty(string sFile)
         {
             PluginLoader loader = new PluginLoader();
-            Assert.True(loader.LoadPlugin(typeof(Plugin).Assembly.Location, "CS"));
+            Assert.True(loader.LoadPlugin(s_sCsFile, "CS"));
 
             Assert.False(loader.LoadPlugin(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, sFile), "CS"));
             Assert.False(loader.GetPluginInfo("Name", new StringBuilder()));
