@@ -66,9 +66,11 @@ namespace TaldeRio
         public bool SendMsg(string sMsgType, params object[] aEventParam)
         {
             // With no subscriber nothing is delivered and false is returned; the handlers' own
-            // results are not returned.
-            if (mOnModelMsg == null) return false;
-            mOnModelMsg(this, sMsgType, aEventParam);
+            // results are not returned. The field is read once, so a concurrent remove cannot
+            // leave it null between the test and the call.
+            OnModelMsgDelegate mTmp = mOnModelMsg;
+            if (mTmp == null) return false;
+            mTmp(this, sMsgType, aEventParam);
             return true;
         }
 
@@ -146,9 +148,8 @@ namespace TaldeRio
             {
                 // The sender is skipped so a model never receives its own message.
                 if (mTmp.Equals(objModel)) continue;
-                // Short-circuits: after the first false, the remaining models are not called and
-                // false is returned.
-                bRet = bRet && mTmp.ProcessMsg(sMsgType, aMsgParam);
+                // Every other model is called; false is returned if any of them answered false.
+                bRet &= mTmp.ProcessMsg(sMsgType, aMsgParam);
             }
             return bRet;
         }

@@ -53,6 +53,9 @@ namespace TaldeRio
 		// 加载插件
         public bool LoadPlugin(string sPluginFile, string sType = "CS")
 		{
+            // A plugin loaded before is released first, whether or not the new load succeeds.
+            FreePlugin();
+
             /*  判断文件是否存在 */
             if (!File.Exists(sPluginFile))
             {

@@ -46,7 +46,7 @@ namespace TaldeRio.Tests
         }
 
         [Fact]
-        public void Manager_RelaysToOthersUntilFirstFalse()
+        public void Manager_RelaysToEveryOtherAndReportsAFalse()
         {
             CyretixModelExam examA = new CyretixModelExam();
             CyretixModelExam examB = new CyretixModelExam();
@@ -61,8 +61,8 @@ namespace TaldeRio.Tests
             Assert.Equal(2, ExamLogCount("TWO", () => Assert.True(refusing.Send("TWO"))));
             Assert.DoesNotContain("TWO", refusing.m_lsMsg);
 
-            // From examA: the sender is skipped, the refusing model answers false, examB is not reached.
-            Assert.Equal(0, ExamLogCount("ONE", () => Assert.False(manager.ModelMsgProcess(examA, "ONE"))));
+            // From examA: the sender is skipped, the refusing model answers false, examB still gets it.
+            Assert.Equal(1, ExamLogCount("ONE", () => Assert.False(manager.ModelMsgProcess(examA, "ONE"))));
             Assert.Equal("ONE", refusing.m_lsMsg.Last());
 
             manager.FreeService();
