@@ -21,8 +21,8 @@ namespace TaldeRio
     //*********************************************************************
     public class BrilaRoManager
     {
-        private List<IPlugin> m_lsPlguin = new List<IPlugin>();     //  插件列表
-        private List<string> m_lsPlguinFile = new List<string>();   //  插件文件列表
+        private List<IPlugin> m_lsPlugin = new List<IPlugin>();     //  插件列表
+        private List<string> m_lsPluginFile = new List<string>();   //  插件文件列表
         /// <summary>
         /// Counts the main plugin as ID 0 slot, then each loaded plugin; it is not reset between
         /// starts.
@@ -45,8 +45,8 @@ namespace TaldeRio
         {
             // Paths are built by plain concatenation, so the folder must end with a backslash.
             if (!sPluginPath.EndsWith("\\")) sPluginPath += "\\";
-            m_lsPlguin.Clear();
-            m_lsPlguinFile.Clear();
+            m_lsPlugin.Clear();
+            m_lsPluginFile.Clear();
 
             //  创建初始化通讯包
             IntPtr hInitPack = PluginPack.CreateCyretixPack("PLUGIN_INIT");
@@ -54,7 +54,7 @@ namespace TaldeRio
             //  加载主插件
             m_iPluginCount++;
             pluginMain.RegisterCallback(hWnd, new PluginCallback(PluginsCallbackFun));
-            m_lsPlguin.Add(pluginMain);
+            m_lsPlugin.Add(pluginMain);
             // The main plugin receives INIT before AppPath and PluginPath are set on the packet,
             // unlike the loaded plugins.
             pluginMain.ProcessData(hInitPack, IntPtr.Zero);
@@ -98,8 +98,8 @@ namespace TaldeRio
                     // plugins already added.
                     plugin.RegisterCallback(hWnd, new PluginCallback(PluginsCallbackFun));
 
-                    m_lsPlguin.Add(plugin);
-                    m_lsPlguinFile.Add(lsPath[i]);
+                    m_lsPlugin.Add(plugin);
+                    m_lsPluginFile.Add(lsPath[i]);
                     // 发送初始化通讯包
                     plugin.ProcessData(hInitPack, IntPtr.Zero);
                 }
@@ -117,7 +117,7 @@ namespace TaldeRio
             IntPtr hFreePack = PluginPack.CreateCyretixPack("PLUGIN_FREE");
 
             //  发送释放消息通知插件释放
-            foreach (IPlugin plugin in m_lsPlguin)
+            foreach (IPlugin plugin in m_lsPlugin)
             {
                 // Plugins are only notified; none is unloaded and the list is kept.
                 plugin.ProcessData(hFreePack, IntPtr.Zero);
@@ -131,7 +131,7 @@ namespace TaldeRio
         public bool PluginsCallbackFun(IPlugin hCaller, IntPtr hInPack, IntPtr hOutPack)
         {
             //  调用其它插件
-            foreach (IPlugin objPlug in m_lsPlguin)
+            foreach (IPlugin objPlug in m_lsPlugin)
             {
                 // The sender is skipped; return values from the others are ignored and true is
                 // always returned.
@@ -143,7 +143,7 @@ namespace TaldeRio
 
         public List<string> GetPluginList()
         {
-            return m_lsPlguinFile;
+            return m_lsPluginFile;
         }
     }
 }

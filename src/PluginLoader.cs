@@ -33,7 +33,7 @@ namespace TaldeRio
 		/// Records which concrete type m_Plugin holds; FreePlugin casts on it, so both must be set
 		/// together.
 		/// </summary>
-		private PluginType m_PlguinType = PluginType.None;
+		private PluginType m_PluginType = PluginType.None;
 		private string m_sPluginFile = "";
 		private IPlugin m_Plugin = null;
 		private PluginCallback m_funCallback = null;
@@ -63,7 +63,7 @@ namespace TaldeRio
                 // does nothing.
                 m_Plugin = null;
                 m_sPluginFile = "";
-                m_PlguinType = PluginType.None;
+                m_PluginType = PluginType.None;
                 return false;
             }
 
@@ -77,7 +77,7 @@ namespace TaldeRio
 				{
 					m_Plugin = cppPlugin;
 					m_sPluginFile = sPluginFile;
-					m_PlguinType = PluginType.CPP;
+					m_PluginType = PluginType.CPP;
 					return true;
 				}				
 			}
@@ -90,7 +90,7 @@ namespace TaldeRio
 				{
 					m_Plugin = csPlugin;
 					m_sPluginFile = sPluginFile;
-					m_PlguinType = PluginType.CS;
+					m_PluginType = PluginType.CS;
 					return true;
 				}				
 			}
@@ -103,7 +103,7 @@ namespace TaldeRio
 				{
 					m_Plugin = pyPlugin;
 					m_sPluginFile = sPluginFile;
-					m_PlguinType = PluginType.Python;
+					m_PluginType = PluginType.Python;
 					return true;
 				}				
 			}
@@ -111,7 +111,7 @@ namespace TaldeRio
             /* 加载失败 */
             m_Plugin = null;
             m_sPluginFile = "";
-            m_PlguinType = PluginType.None;
+            m_PluginType = PluginType.None;
             return false;
 		}
 
@@ -122,13 +122,13 @@ namespace TaldeRio
             if (m_Plugin == null) return;
 
             /* 释放插件 */
-			if (m_PlguinType == PluginType.CPP) ((NativePlugin)m_Plugin).FreePlugin();
-			else if (m_PlguinType == PluginType.CS) ((ManagedPlugin)m_Plugin).FreePlugin();
-			else if (m_PlguinType == PluginType.Python) ((BrilaRoPython)m_Plugin).FreePlugin();
+			if (m_PluginType == PluginType.CPP) ((NativePlugin)m_Plugin).FreePlugin();
+			else if (m_PluginType == PluginType.CS) ((ManagedPlugin)m_Plugin).FreePlugin();
+			else if (m_PluginType == PluginType.Python) ((BrilaRoPython)m_Plugin).FreePlugin();
 
             m_Plugin = null;
             m_sPluginFile = "";
-			m_PlguinType = PluginType.None;
+			m_PluginType = PluginType.None;
 		}
 
 		/* 获取信息 */
