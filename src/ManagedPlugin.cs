@@ -53,10 +53,9 @@ namespace TaldeRio
                 }
 
                 //  生成插件类
-                object objPlugin = Activator.CreateInstance(typePlugin);
                 // A type not implementing IPlugin throws InvalidCastException here, which the
                 // catch below turns into false.
-                m_Plugin = (IPlugin)objPlugin;
+                m_Plugin = (IPlugin)Activator.CreateInstance(typePlugin);
                 if (m_Plugin == null)
                 {
                     FreePlugin();

@@ -72,8 +72,7 @@ namespace TaldeRio
                 if (m_hLib == IntPtr.Zero) return false;
 
                 // 获取"GetPluginInfo"函数
-                IntPtr ptrFunc = IntPtr.Zero;
-                ptrFunc = GetProcAddress(m_hLib, "GetPluginInfo");
+                IntPtr ptrFunc = GetProcAddress(m_hLib, "GetPluginInfo");
                 if (ptrFunc == IntPtr.Zero)
                 {
                     // Each failure unloads the library so a half-bound plugin is never kept.
@@ -85,7 +84,6 @@ namespace TaldeRio
                 m_funGetPluginInfo = (IGetPluginInfo)Marshal.GetDelegateForFunctionPointer(ptrFunc, typeof(IGetPluginInfo));
 
                 // 获取"ProcessData"函数
-                ptrFunc = IntPtr.Zero;
                 ptrFunc = GetProcAddress(m_hLib, "ProcessData");
                 if (ptrFunc == IntPtr.Zero)
                 {
@@ -95,7 +93,6 @@ namespace TaldeRio
                 m_funProcessData = (IProcessData)Marshal.GetDelegateForFunctionPointer(ptrFunc, typeof(IProcessData));
 
                 // 获取"RegisterCallback"函数
-                ptrFunc = IntPtr.Zero;
                 ptrFunc = GetProcAddress(m_hLib, "RegisterCallback");
                 if (ptrFunc == IntPtr.Zero)
                 {
@@ -139,7 +136,7 @@ namespace TaldeRio
             return m_funProcessData(hInPack, hOutPack);
         }
 
-        //  回到函数代理
+        //  回调函数代理
         public bool PluginCallbackAgent(IntPtr hOwner, IntPtr hInPack, IntPtr hOutPack)
         {
             // Native callers pass their own owner handle, which is ignored; this wrapper is
