@@ -39,26 +39,26 @@ namespace TaldeRio
             {
                 // Lock-free add: combine against a snapshot and retry until no other thread has
                 // swapped the field in between, so concurrent subscribers are not lost.
-                OnModelMsgDelegate mTmp = mOnModelMsg;
-                OnModelMsgDelegate mTmpr;
+                OnModelMsgDelegate mSeen = mOnModelMsg;
+                OnModelMsgDelegate mExpected;
                 do
                 {
-                    mTmpr = mTmp;
-                    OnModelMsgDelegate mTmp1 = (OnModelMsgDelegate)Delegate.Combine(mTmpr, value);
-                    mTmp = System.Threading.Interlocked.CompareExchange<OnModelMsgDelegate>(ref mOnModelMsg, mTmp1, mTmpr);
-                } while (mTmp != mTmpr);
+                    mExpected = mSeen;
+                    OnModelMsgDelegate mNew = (OnModelMsgDelegate)Delegate.Combine(mExpected, value);
+                    mSeen = System.Threading.Interlocked.CompareExchange<OnModelMsgDelegate>(ref mOnModelMsg, mNew, mExpected);
+                } while (mSeen != mExpected);
             }
             remove
             {
                 // Same retry loop as add, so a concurrent add or remove is not overwritten.
-                OnModelMsgDelegate mTmp = mOnModelMsg;
-                OnModelMsgDelegate mTmpr;
+                OnModelMsgDelegate mSeen = mOnModelMsg;
+                OnModelMsgDelegate mExpected;
                 do
                 {
-                    mTmpr = mTmp;
-                    OnModelMsgDelegate mTmp1 = (OnModelMsgDelegate)Delegate.Remove(mTmpr, value);
-                    mTmp = System.Threading.Interlocked.CompareExchange<OnModelMsgDelegate>(ref mOnModelMsg, mTmp1, mTmpr);
-                } while (mTmp != mTmpr);
+                    mExpected = mSeen;
+                    OnModelMsgDelegate mNew = (OnModelMsgDelegate)Delegate.Remove(mExpected, value);
+                    mSeen = System.Threading.Interlocked.CompareExchange<OnModelMsgDelegate>(ref mOnModelMsg, mNew, mExpected);
+                } while (mSeen != mExpected);
             }
         }
 
@@ -68,9 +68,9 @@ namespace TaldeRio
             // With no subscriber nothing is delivered and false is returned; the handlers' own
             // results are not returned. The field is read once, so a concurrent remove cannot
             // leave it null between the test and the call.
-            OnModelMsgDelegate mTmp = mOnModelMsg;
-            if (mTmp == null) return false;
-            mTmp(this, sMsgType, aEventParam);
+            OnModelMsgDelegate mHandler = mOnModelMsg;
+            if (mHandler == null) return false;
+            mHandler(this, sMsgType, aEventParam);
             return true;
         }
 
@@ -101,7 +101,7 @@ namespace TaldeRio
     }
 
     //  ==========================================================================
-    //  模型摡理
+    //  模型管理
     class CyretixModelManager
     {
         List<IModel> mModel = new List<IModel>();
@@ -144,12 +144,12 @@ namespace TaldeRio
         public bool ModelMsgProcess(IModel objModel, string sMsgType, params object[] aMsgParam)
         {
             bool bRet = true;
-            foreach (IModel mTmp in mModel)
+            foreach (IModel model in mModel)
             {
                 // The sender is skipped so a model never receives its own message.
-                if (mTmp.Equals(objModel)) continue;
+                if (model.Equals(objModel)) continue;
                 // Every other model is called; false is returned if any of them answered false.
-                bRet &= mTmp.ProcessMsg(sMsgType, aMsgParam);
+                bRet &= model.ProcessMsg(sMsgType, aMsgParam);
             }
             return bRet;
         }

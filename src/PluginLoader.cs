@@ -21,7 +21,7 @@ namespace TaldeRio
 	enum PluginType
 	{
 		None = 0,		//	无插件
-		CPP,			//	C/C++插件插件
+		CPP,			//	C/C++插件
 		CS,				//	C#插件
 		Python,			//	Python插件
 	};
